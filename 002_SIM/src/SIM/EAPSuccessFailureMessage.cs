@@ -1,0 +1,9 @@
+namespace eap
+{
+    public class EAPSuccessFailureMessage : EAPMessage
+    {
+        public EAPSuccessFailureMessage(Code code) : base(code)
+        {
+        }
+    }
+}
