@@ -158,7 +158,7 @@ namespace eap
 		public byte[] GetEncryptedData()
 		{
 			EAPSIMAttribute ed = GetAttribute(AttributeType.AT_ENCR_DATA);
-			return ed.GetValue(true);
+			return ed.GetValue(false);
 		}
 		
 		public void SetPadding(int size)

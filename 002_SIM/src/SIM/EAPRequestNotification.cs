@@ -31,7 +31,7 @@ namespace eap
         public byte[] GetEncryptedData()
         {
             EAPSIMAttribute attr = GetAttribute(EAPSIMAttribute.AttributeType.AT_ENCR_DATA);
-            return attr.GetValue(true);            
+            return attr.GetValue(false);            
         }
 
 

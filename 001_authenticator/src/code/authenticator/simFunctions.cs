@@ -49,6 +49,11 @@ namespace lanbelio.authenticator.core {
 			return newRands;
 		}
 
+		public bool CalculateSRES(byte[] rands, out byte[] sres, out byte[] Kc) {
+			Kc = sres = new byte[0];
+			return false;
+		}
+
 		public byte[] GetMasterKey(byte[] imsi, byte[] kc, byte[] nonce, short[] verList, short selectedVersion) {
 			byte[] picture = new byte[imsi.Length + kc.Length + nonce.Length + verList.Length*2 + 2];
 

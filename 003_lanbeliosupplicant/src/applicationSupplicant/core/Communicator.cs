@@ -67,7 +67,7 @@ namespace lanbelio.supplicant.applicationSupplicant.core
             EAPHandler threadHandler = new EAPHandler(simSupplicant);
             EapClient client = new EapClient(this.authenticatorAddress);
 
-            EAPMessage receivedMessage = new EAPSuccessFailureMessage(Code.FAILURE);
+            EAPMessage receivedMessage = new EAPSuccessFailureMessage(Code.Failure);
 
             // Start authentication
             EAPResponseStart startMessage = new EAPResponseStart();
@@ -95,11 +95,11 @@ namespace lanbelio.supplicant.applicationSupplicant.core
                 log.Info("Received " + receivedMessage.ToString());
                 messageToSend = threadHandler.HandleMessage(receivedMessage);
 
-                if (receivedMessage.code.Equals(Code.SUCCESS) || receivedMessage.code.Equals(Code.FAILURE))
+                if (receivedMessage.code.Equals(Code.Success) || receivedMessage.code.Equals(Code.Failure))
                     run = false;
             }
 
-            this.supplicant.AuthenticationComplete(receivedMessage.code.Equals(Code.SUCCESS));
+            this.supplicant.AuthenticationComplete(receivedMessage.code.Equals(Code.Success));
         }
 
         public void Stop()

@@ -1,8 +1,8 @@
 using System;
 using SCLib;
-using lanbelio.supplicant.simSupplicant.SIM;
-using lanbelio.supplicant.gsm.datasource;
-using lanbelio.supplicant.Utility;
+using static lanbelio.supplicant.simSupplicant.SIM;
+using gsm.datasource;
+using Utility;
 
 
 namespace lanbelio.supplicant.simSupplicant

@@ -1,6 +1,6 @@
 using SCLib;
-using lanbelio.supplicant.simSupplicant.SIM;
-using lanbelio.supplicant.Utility;
+using static lanbelio.supplicant.simSupplicant.SIM;
+using Utility;
 
 
 namespace lanbelio.supplicant.simSupplicant

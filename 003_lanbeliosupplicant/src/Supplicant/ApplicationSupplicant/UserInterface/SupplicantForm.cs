@@ -366,8 +366,8 @@ namespace lanbelio.supplicant.applicationSupplicant.userInterface
         public void DisplayWindow(bool show)
         {
             if (show.Equals(Visible)) return;
-            this.Visible = show;
             this.ShowInTaskbar = show;
+            this.Visible = show;
         }
 
         /// <summary>

@@ -58,6 +58,7 @@ namespace lanbelio.supplicant.applicationSupplicant.core
                         server = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                         server.Connect(endPoint);
                         connected = true;
+                        supplicant.VPNConnected(true);
                     }
                     catch (SocketException)
                     {
@@ -135,6 +136,7 @@ namespace lanbelio.supplicant.applicationSupplicant.core
         {
             connected = false;
             server.Close();
+            supplicant.VPNConnected(false);
         }
         #endregion
     }

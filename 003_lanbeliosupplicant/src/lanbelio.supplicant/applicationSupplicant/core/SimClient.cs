@@ -3,11 +3,11 @@ using lanbelio.supplicant;
 using lanbelio.supplicant.simSupplicant;
 using lanbelio.supplicant.simSupplicant.smartCard;
 using lanbelio.supplicant.simSupplicant.bluetooth;
-using lanbelio.supplicant.simSupplicant.SIM;
+using static lanbelio.supplicant.simSupplicant.SIM;
 using System.Security.Cryptography;
 
 using System.Windows.Forms;
-using lanbelio.supplicant.gsm.datasource;
+using gsm.datasource;
 
 using eap;
 
@@ -157,8 +157,8 @@ namespace lanbelio.supplicant.applicationSupplicant.core
         {
             imsi = new byte[15];
 
-            selectedInterface.SelectFile(DedicatedFile.DFsim);
-            selectedInterface.SelectFile(ElementaryFile.EFimsi);
+            selectedInterface.SelectFile(DedicatedFile.GSM);
+            selectedInterface.SelectFile(ElementaryFile.IMSI);
 
             if (selectedInterface.ReadBinary(9))
             {
@@ -203,7 +203,7 @@ namespace lanbelio.supplicant.applicationSupplicant.core
             }
 
             
-            selectedInterface.SelectFile(DedicatedFile.DFsim);
+            selectedInterface.SelectFile(DedicatedFile.GSM);
 
             int num = randbytes.Length / 16;
             
@@ -224,6 +224,17 @@ namespace lanbelio.supplicant.applicationSupplicant.core
             }
 
             return true;
+        }
+
+        public bool ValidateIMSI(byte[] imsi)
+        {
+            return false;
+        }
+
+        public byte[] GetRANDs(byte[] imsi, int i, out byte[] sres, out byte[] Kc)
+        {
+            Kc = sres = new byte[0];
+            return new byte[0];
         }
 
         public byte[] GetMasterKey(byte[] imsi, byte[] kc, byte[] nonce, short[] verList, short selectedVersion)

@@ -3,7 +3,7 @@ using System.Text;
 using System.Net.Sockets;
 using System.Windows.Forms;
 using SCLib;
-using lanbelio.supplicant.simSupplicant.SIM;
+using static lanbelio.supplicant.simSupplicant.SIM;
 using InTheHand.Net;
 using InTheHand.Net.Sockets;
 using InTheHand.Net.Bluetooth;
