@@ -27,16 +27,18 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void EachMessageTypeComesBackFromParseBytesWithItsValues()
+        public void EachMessageTypeComesBackFromParseBytesWithItsValuesInNetworkByteOrder()
         {
             EAPRequestStart requestStart = new EAPRequestStart();
             requestStart.SetVersions(new short[] { 1, 2 });
+            Assert.Equal(new byte[] { 15, 2, 0, 4, 0, 1, 0, 2 }, requestStart.GetAttribute(EAPSIMAttribute.AttributeType.AT_VERSION_LIST).GetBytes());
             Assert.Equal(new short[] { 1, 2 }, RoundTrip<EAPRequestStart>(requestStart).GetVersions());
 
             EAPResponseStart responseStart = new EAPResponseStart();
             responseStart.SetIdentity(Bytes(15, 1));
             responseStart.SetSelectedVersion(1);
             byte[] nonce = responseStart.GenerateNonce();
+            Assert.Equal(new byte[] { 16, 1, 0, 1 }, responseStart.GetAttribute(EAPSIMAttribute.AttributeType.AT_SELECTED_VERSION).GetBytes());
             EAPResponseStart rs = RoundTrip<EAPResponseStart>(responseStart);
             Assert.Equal(Bytes(15, 1), rs.GetIdentity());
             Assert.Equal(1, rs.GetSelectedVersion());
@@ -65,6 +67,7 @@ namespace Security.Tests
             requestNotification.SetMAC(Bytes(20, 11));
             requestNotification.SetCounter(7);
             requestNotification.SetNotification(new byte[] { 0x40, 0x00 });
+            Assert.Equal(new byte[] { 19, 1, 0, 7 }, requestNotification.GetAttribute(EAPSIMAttribute.AttributeType.AT_COUNTER).GetBytes());
             EAPRequestNotification rn = RoundTrip<EAPRequestNotification>(requestNotification);
             Assert.Equal(Bytes(16, 9), rn.GetIV());
             Assert.Equal(Bytes(16, 10), rn.GetEncryptedData());

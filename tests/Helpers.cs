@@ -22,7 +22,8 @@ namespace Security.Tests
     /// </summary>
     public class AuthenticatorProcess : IDisposable
     {
-        public static readonly IPAddress Address = Dns.GetHostEntry(Dns.GetHostName()).AddressList[0];
+        public static readonly IPAddress Address =
+            Dns.GetHostEntry(Dns.GetHostName()).AddressList.First(a => a.AddressFamily == AddressFamily.InterNetwork);
 
         private readonly Process process;
 

@@ -1,10 +1,13 @@
 using System;
+using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using eap;
 using gsm.datasource;
 using lanbelio.supplicant.applicationSupplicant.core;
 using lanbelio.supplicant.applicationSupplicant.eapCommunicator;
 using lanbelio.supplicant.simSupplicant;
+using Org.Mentalis.Security.Cryptography;
 using Xunit;
 
 namespace Security.Tests
@@ -46,8 +49,26 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void AuthenticatorAnswersFailureToAnUnknownIMSIAndATamperedMAC()
+        public void LoginFailsWhenTheAuthenticatorDoesNotAnswer()
         {
+            var log = TestSupplicant.CaptureLog();
+            using (UdpClient silent = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            using (TestSupplicant s = new TestSupplicant().Configure())
+            {
+                int port = ((IPEndPoint)silent.Client.LocalEndPoint).Port;
+                Assert.True(s.Supplicant.ChangeAuthSupplicant("127.0.0.1", port.ToString()));
+                s.Authenticate();
+
+                Assert.True(TestSupplicant.Logged(log, "Authentication Complete - Failed"));
+            }
+        }
+
+        [Fact]
+        public void AuthenticatorOutlivesAMalformedDatagramAndFailsAnUnknownIMSIASkippedChallengeAndATamperedMAC()
+        {
+            using (UdpClient client = new UdpClient())
+                client.Send(new byte[] { 2, 1, 0, 4 }, 4, authenticator);
+
             EAPResponseStart start = new EAPResponseStart();
             start.SetIdentity(new byte[] { 9, 9, 9, 9, 9, 9, 9, 9, 9, 9, 9, 9, 9, 9, 9 });
             start.SetSelectedVersion(1);
@@ -57,6 +78,7 @@ namespace Security.Tests
             using (TestSupplicant s = new TestSupplicant().Configure())
             {
                 s.AddTriplets();
+                s.Authenticate();
                 byte[] imsi;
                 s.Supplicant.GetSimSupplicant().GetIMSI(out imsi);
                 start = new EAPResponseStart();
@@ -66,11 +88,24 @@ namespace Security.Tests
                 EAPMessage challenge = new EapClient(authenticator).Send(start);
                 Assert.IsType<EAPRequestChallenge>(challenge);
 
+                EAPResponseKeyExchange keyExchange = new EAPResponseKeyExchange();
+                keyExchange.SetIdentifier(challenge.GetIdentifier());
+                keyExchange.SetKey(new DiffieHellmanManaged().CreateKeyExchange());
+                Assert.Equal(Code.Failure, new EapClient(authenticator).Send(keyExchange).code);
+
                 EAPResponseChallenge response = new EAPResponseChallenge();
                 response.SetIdentifier(challenge.GetIdentifier());
                 response.SetMAC(new byte[20]);
                 Assert.Equal(Code.Failure, new EapClient(authenticator).Send(response).code);
             }
+        }
+
+        [Fact]
+        public void SIMCommandsCarryTheWholePINAndTheRANDsLength()
+        {
+            byte[] verify = ApduCommands.VerifyCHV(1, "123456".ToCharArray()).GenerateBytes();
+            Assert.Equal(new byte[] { 0x31, 0x32, 0x33, 0x34, 0x35, 0x36, 0xFF, 0xFF }, verify.Skip(5).ToArray());
+            Assert.Equal(16, ApduCommands.RunGSMAlgorithm(new byte[16]).GenerateBytes()[4]);
         }
 
         [Fact]

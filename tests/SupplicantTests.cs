@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using gsm.datasource;
@@ -13,19 +14,30 @@ namespace Security.Tests
     [Collection("authenticator")]
     public class SupplicantTests
     {
-        private static string[] PasswordRequest(TestSupplicant s)
+        private const string Request = ">PASSWORD:Need 'Auth' username/password\r\n";
+
+        private static string[] PasswordRequest(TestSupplicant s, bool resetFirst = false)
         {
             TcpListener vpnClient = new TcpListener(IPAddress.Loopback, 4593);
             vpnClient.Start();
             try
             {
                 s.Supplicant.Ready();
+                if (resetFirst)
+                {
+                    // A VPN client that asks for the password and dies at once
+                    TcpClient reset = vpnClient.AcceptTcpClient();
+                    reset.GetStream().Write(Encoding.ASCII.GetBytes(Request), 0, Request.Length);
+                    reset.LingerState = new LingerOption(true, 0);
+                    reset.Close();
+                    Assert.True(SpinWait.SpinUntil(vpnClient.Pending, 20000));
+                }
                 using (TcpClient management = vpnClient.AcceptTcpClient())
                 {
                     management.ReceiveTimeout = 30000;
                     StreamReader reader = new StreamReader(management.GetStream());
                     StreamWriter writer = new StreamWriter(management.GetStream());
-                    writer.Write(">PASSWORD:Need 'Auth' username/password\r\n");
+                    writer.Write(Request);
                     writer.Flush();
                     string first = reader.ReadLine();
                     if (first == "signal SIGHUP")
@@ -40,12 +52,12 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void VPNClientGetsCredentialsAfterLoginAndSIGHUPWhenItFails()
+        public void VPNClientGetsCredentialsAfterLoginOnAReconnectAfterAResetAndSIGHUPWhenItFails()
         {
             using (TestSupplicant s = new TestSupplicant().Configure())
             {
                 s.AddTriplets();
-                string[] lines = PasswordRequest(s);
+                string[] lines = PasswordRequest(s, true);
                 Assert.Equal("username \"Auth\" " + s.IMSI(), lines[0]);
                 Assert.Equal("password \"Auth\" " + s.Supplicant.authenticatedUser.key, lines[1]);
             }
@@ -99,6 +111,12 @@ namespace Security.Tests
                 Assert.False(s.Supplicant.ChangePinCode("12a4"));
                 Assert.False(s.Supplicant.ChangePinCode(""));
             }
+        }
+
+        [Fact]
+        public void CancellingTheBluetoothDeviceDialogChoosesNoDevice()
+        {
+            Assert.Null(lanbelio.supplicant.simSupplicant.bluetooth.BluetoothInterface.SelectInterface());
         }
 
         [Fact]

@@ -58,6 +58,10 @@ namespace InTheHand.Net.Sockets
         {
             throw new InvalidOperationException("Not connected");
         }
+
+        public void Close()
+        {
+        }
     }
 }
 

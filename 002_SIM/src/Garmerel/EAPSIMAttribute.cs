@@ -113,7 +113,7 @@ namespace eap
 		public EAPSIMAttribute(AttributeType type, byte[] data, bool insertLength)
 		{
 			short dataLength = (short)data.Length;
-			byte[] dataLen = BitConverter.GetBytes(dataLength);
+			byte[] dataLen = BitConverter.GetBytes(System.Net.IPAddress.HostToNetworkOrder(dataLength));
 
 			byte[] dd = new byte[2+data.Length];
 
@@ -177,7 +177,7 @@ namespace eap
 			{
 				byte[] lenBytes = new byte[2];
 				Array.Copy(value, 0, lenBytes, 0, 2);
-				v = new byte[BitConverter.ToUInt16(lenBytes, 0)];
+				v = new byte[(ushort)System.Net.IPAddress.NetworkToHostOrder(BitConverter.ToInt16(lenBytes, 0))];
 				Array.Copy(value, 2, v, 0, v.Length);
 			}
 			else
@@ -253,6 +253,7 @@ namespace eap
             {
                 EAPResponseStart m = (EAPResponseStart)message;
                 imsi = m.GetIdentity();
+                dh = null; // a new login must pass its own challenge before the key exchange
                 nonce = m.GetNonce();
                 selectedVersion = m.GetSelectedVersion();
                 versionList = new short[] { m.GetSelectedVersion() };
@@ -298,10 +299,11 @@ namespace eap
                     ret = r;
                 }
 			}
-            else if (message.subtype.Equals(EAPSIMMessage.Subtype.KeyExchange))
+            else if (message.subtype.Equals(EAPSIMMessage.Subtype.KeyExchange) && dh != null)
             {
                 EAPResponseKeyExchange m = (EAPResponseKeyExchange)message;
                 this.dhKey = dh.DecryptKeyExchange(m.GetKey());
+                dh = null;
                 simAuth.RegisterKey(imsi, dhKey);
                 ret = new EAPSuccessFailureMessage(Code.Success);
 

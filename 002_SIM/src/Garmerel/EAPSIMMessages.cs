@@ -12,7 +12,7 @@ namespace eap
             byte[] verBytes = new byte[2];
 
             for(int i = 0; i < verlist.Length; i++){
-                verBytes = BitConverter.GetBytes(verlist[i]);
+                verBytes = BitConverter.GetBytes(System.Net.IPAddress.HostToNetworkOrder(verlist[i]));
                 Array.Copy(verBytes,0,v,i*2,2);
             }
             EAPSIMAttribute verlistAttr = new EAPSIMAttribute(AttributeType.AT_VERSION_LIST, v,true);
@@ -31,7 +31,7 @@ namespace eap
 
             for (int i = 0; i < verbytes.Length; i += 2)
             {
-                vers[i / 2] = BitConverter.ToInt16(verbytes,i);
+                vers[i / 2] = System.Net.IPAddress.NetworkToHostOrder(BitConverter.ToInt16(verbytes,i));
             }
 
             return vers;
@@ -56,7 +56,7 @@ namespace eap
 
         public void SetSelectedVersion(short version)
         {
-            byte[] b = BitConverter.GetBytes(version);
+            byte[] b = BitConverter.GetBytes(System.Net.IPAddress.HostToNetworkOrder(version));
             EAPSIMAttribute ver = new EAPSIMAttribute(AttributeType.AT_SELECTED_VERSION, b);
             AddAttribute(ver);
         }
@@ -65,7 +65,7 @@ namespace eap
         {
             EAPSIMAttribute ver = GetAttribute(AttributeType.AT_SELECTED_VERSION);
             byte[] b = ver.GetData();
-            short v = BitConverter.ToInt16(b,0);
+            short v = System.Net.IPAddress.NetworkToHostOrder(BitConverter.ToInt16(b,0));
             return v;
         }
 

@@ -56,7 +56,7 @@ namespace eap
 
         public void SetCounter(short counter)
         {
-            byte[] cv = BitConverter.GetBytes(counter);            
+            byte[] cv = BitConverter.GetBytes(System.Net.IPAddress.HostToNetworkOrder(counter));            
             EAPSIMAttribute attr = new EAPSIMAttribute(EAPSIMAttribute.AttributeType.AT_COUNTER, cv);
             AddAttribute(attr);
         }
@@ -64,7 +64,7 @@ namespace eap
         public short GetCounter()
         {
             EAPSIMAttribute attr = GetAttribute(EAPSIMAttribute.AttributeType.AT_COUNTER);
-            short counter = BitConverter.ToInt16(attr.GetData(), 0);
+            short counter = System.Net.IPAddress.NetworkToHostOrder(BitConverter.ToInt16(attr.GetData(), 0));
             return counter;
         }
 

@@ -23,7 +23,7 @@ namespace gsm.datasource
             Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "database"), "Triplets.xml");
 
         private List<Triplet> triplets = new List<Triplet>();
-        private int next = 0;
+        private Dictionary<string, int> next = new Dictionary<string, int>();
 
         public TripletSource()
         {
@@ -84,12 +84,14 @@ namespace gsm.datasource
         public bool ReadTriplet(byte[] imsi, out byte[] rand, out byte[] sres, out byte[] kc)
         {
             string id = HexEncoding.IMSIConvert(imsi);
+            int start;
+            next.TryGetValue(id, out start);
             for (int i = 0; i < triplets.Count; i++)
             {
-                int index = (next + i) % triplets.Count;
+                int index = (start + i) % triplets.Count;
                 if (triplets[index].imsi == id)
                 {
-                    next = index + 1;
+                    next[id] = index + 1;
                     rand = triplets[index].rand;
                     sres = triplets[index].sres;
                     kc = triplets[index].kc;

@@ -50,34 +50,42 @@ namespace lanbelio.authenticator.core{
 				myIp = Dns.GetHostEntry(Dns.GetHostName());
 			} catch (Exception) {
 				log.Error("Local host could not be found");
+				soUDP.Close();
 				return;
 			}
 
-			IPEndPoint localIPEndPoint = new IPEndPoint(myIp.AddressList[0], udpPort);
+			// The socket is IPv4, so take the first IPv4 address
+			IPAddress localIp = Array.Find(myIp.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork);
+			IPEndPoint localIPEndPoint = new IPEndPoint(localIp, udpPort);
 			
 			// Bind our socket to the local port #
 			soUDP.Bind(localIPEndPoint);
 
 			while (true) {
-				byte[] eapByteMsg = new byte[255];
+				try {
+					byte[] eapByteMsg = new byte[255];
 
-				// Define the IP Address and the port logons will be coming from.  We accept from all.
-				IPEndPoint remoteIPEndPoint = new IPEndPoint(myIp.AddressList[0], udpPort);
-				EndPoint senderRemote = (EndPoint)remoteIPEndPoint;
+					// Define the IP Address and the port logons will be coming from.  We accept from all.
+					IPEndPoint remoteIPEndPoint = new IPEndPoint(localIp, udpPort);
+					EndPoint senderRemote = (EndPoint)remoteIPEndPoint;
 				
-				// Returned by UDP
-                                int bytesReceived = soUDP.ReceiveFrom(eapByteMsg, ref senderRemote);
-                                Array.Resize<byte>(ref eapByteMsg, bytesReceived);
+					// Returned by UDP
+	                                int bytesReceived = soUDP.ReceiveFrom(eapByteMsg, ref senderRemote);
+	                                Array.Resize<byte>(ref eapByteMsg, bytesReceived);
 
-				EAPMessage myEAPMessage = EAPMessage.ParseBytes(eapByteMsg);
+					EAPMessage myEAPMessage = EAPMessage.ParseBytes(eapByteMsg);
 
-				log.Info("Received " + myEAPMessage);
+					log.Info("Received " + myEAPMessage);
 
-				EAPMessage response = eapHandler.HandleMessage(myEAPMessage);
+					EAPMessage response = eapHandler.HandleMessage(myEAPMessage);
 
-				log.Info("Sending " + response);
+					log.Info("Sending " + response);
 
-				soUDP.SendTo(response.GetBytes(), senderRemote);
+					soUDP.SendTo(response.GetBytes(), senderRemote);
+				} catch (Exception e) {
+					// A bad datagram must not end the loop
+					log.Error("Could not handle the message: " + e.Message);
+				}
 			}
 		}
 	}

@@ -44,34 +44,42 @@ namespace lanbelio.authenticator.core {
 				myIp = Dns.GetHostEntry(Dns.GetHostName());
 			} catch (Exception) {
 				log.Error("Local host could not be found");
+				soUDP.Close();
 				return;
 			}
 
-			IPEndPoint localIPEndPoint = new IPEndPoint(myIp.AddressList[0], udpPort);
+			// The socket is IPv4, so take the first IPv4 address
+			IPAddress localIp = Array.Find(myIp.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork);
+			IPEndPoint localIPEndPoint = new IPEndPoint(localIp, udpPort);
 			
 			// Bind our socket to the local port #
 			soUDP.Bind(localIPEndPoint);
 
 			while (true) {
-				byte[] username = new byte[255];
+				try {
+					byte[] username = new byte[255];
 
-				// Define the IP Address and the port logons will be coming from.  We accept from all.
-				IPEndPoint remoteIPEndPoint = new IPEndPoint(myIp.AddressList[0], udpPort);
-				EndPoint senderRemote = (EndPoint)remoteIPEndPoint;
+					// Define the IP Address and the port logons will be coming from.  We accept from all.
+					IPEndPoint remoteIPEndPoint = new IPEndPoint(localIp, udpPort);
+					EndPoint senderRemote = (EndPoint)remoteIPEndPoint;
 				
-				// Returned by UDP
-                                int bytesReceived = soUDP.ReceiveFrom(username, ref senderRemote);
-                                Array.Resize<byte>(ref username, bytesReceived);
+					// Returned by UDP
+	                                int bytesReceived = soUDP.ReceiveFrom(username, ref senderRemote);
+	                                Array.Resize<byte>(ref username, bytesReceived);
 
-				// Query the AuthenticationServer for the username's key
-				string usernameString = Encoding.ASCII.GetString(username);
-				byte[] key;
-				if (!authServer.GetKey(usernameString, out key)) {
-					log.Debug("Could not find user, sending blank key");
-					key = new byte[1];
-				} else log.Debug("Received authentication query for user " + usernameString);
+					// Query the AuthenticationServer for the username's key
+					string usernameString = Encoding.ASCII.GetString(username);
+					byte[] key;
+					if (!authServer.GetKey(usernameString, out key)) {
+						log.Debug("Could not find user, sending blank key");
+						key = new byte[1];
+					} else log.Debug("Received authentication query for user " + usernameString);
 
-				soUDP.SendTo(key, senderRemote);
+					soUDP.SendTo(key, senderRemote);
+				} catch (Exception e) {
+					// A bad datagram must not end the loop
+					log.Error("Could not handle the query: " + e.Message);
+				}
 			}
 		}
 	}

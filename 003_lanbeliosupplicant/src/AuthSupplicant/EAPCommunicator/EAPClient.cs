@@ -25,6 +25,7 @@ namespace lanbelio.supplicant.applicationSupplicant.eapCommunicator
         {
             UdpClient client = new UdpClient();
             client.Connect(authenticatorAddress);
+            client.Client.ReceiveTimeout = 5000; // no answer is a failed login, not a wait without end
             int result = client.Send(message.GetBytes(), message.Length());
             Byte[] response;
             try
@@ -34,6 +35,7 @@ namespace lanbelio.supplicant.applicationSupplicant.eapCommunicator
             catch (Exception)
             {
                 log.Debug("Error connecting to authentication server");
+                client.Close();
                 return null;
             }
             client.Close();

@@ -43,11 +43,10 @@ namespace lanbelio.supplicant.simSupplicant {
         public static CardCommand VerifyCHV(int chvNum, char[] pinCode) {
             //data
             byte[] pinData = new byte[8];
-            pinData[0] = Convert.ToByte(pinCode[0]);
-            pinData[1] = Convert.ToByte(pinCode[1]);
-            pinData[2] = Convert.ToByte(pinCode[2]);
-            pinData[3] = Convert.ToByte(pinCode[3]);
-            for (int i = 4; i <= 7; i++) {
+            for (int i = 0; i < pinCode.Length; i++) {
+                pinData[i] = Convert.ToByte(pinCode[i]);
+            }
+            for (int i = pinCode.Length; i <= 7; i++) {
                 pinData[i] = 255;
             }
 		
@@ -92,7 +91,7 @@ namespace lanbelio.supplicant.simSupplicant {
          * RUN-GSM-ALGORITHM APDU 
          */
         public static CardCommand RunGSMAlgorithm(byte[] rand) {
-            CardCommand cmd = new CardCommand(CLA, (byte) instruction.runGSMAlgorithm, (byte) 0x00, (byte) 0x00, rand, 10);
+            CardCommand cmd = new CardCommand(CLA, (byte) instruction.runGSMAlgorithm, (byte) 0x00, (byte) 0x00, rand, 0x10);
             return cmd;
         }
 

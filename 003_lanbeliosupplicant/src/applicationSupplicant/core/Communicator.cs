@@ -72,7 +72,11 @@ namespace lanbelio.supplicant.applicationSupplicant.core
             // Start authentication
             EAPResponseStart startMessage = new EAPResponseStart();
             byte[] identity;
-            simSupplicant.GetIMSI(out identity);
+            if (!simSupplicant.GetIMSI(out identity))
+            {
+                this.supplicant.AuthenticationComplete(false);
+                return;
+            }
             startMessage.SetIdentity(identity);
             startMessage.SetSelectedVersion(1);
             byte[] nonce = startMessage.GenerateNonce();

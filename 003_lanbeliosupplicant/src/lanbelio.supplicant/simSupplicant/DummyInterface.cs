@@ -17,7 +17,7 @@ namespace lanbelio.supplicant.simSupplicant
         {   
             Random random = new Random();
             for (int i = 0; i < imsi.Length; i++)
-                imsi[i] = (byte)random.Next(0,9);
+                imsi[i] = (byte)random.Next(0,10);
 
             log.Debug("IMSI: " + HexEncoding.IMSIConvert(imsi));
         }

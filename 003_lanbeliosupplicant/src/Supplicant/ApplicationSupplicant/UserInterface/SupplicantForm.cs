@@ -540,9 +540,9 @@ namespace lanbelio.supplicant.applicationSupplicant.userInterface
             {
                 if (rbBluetooth.Checked)
                 {
-                    supplicant.GetSimSupplicant().btInterfaceAddress = simSupplicant.bluetooth.BluetoothInterface.SelectInterface();
+                    supplicant.GetSimSupplicant().btInterfaceAddress = simSupplicant.bluetooth.BluetoothInterface.SelectInterface() ?? supplicant.GetSimSupplicant().btInterfaceAddress;
                 } else if (rbSmartCardReader.Checked){
-                    supplicant.GetSimSupplicant().scInterfaceName = simSupplicant.smartCard.SmartCardInterface.SelectInterface();
+                    supplicant.GetSimSupplicant().scInterfaceName = simSupplicant.smartCard.SmartCardInterface.SelectInterface() ?? supplicant.GetSimSupplicant().scInterfaceName;
                 }
             } catch (Exception ex) {
                 MessageBox.Show("Error selecting device: "+ex.ToString());

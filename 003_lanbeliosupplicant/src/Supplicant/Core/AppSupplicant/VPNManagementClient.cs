@@ -23,7 +23,10 @@ namespace lanbelio.supplicant.applicationSupplicant.core
         }
 
         public void Stop() {
-            vpnThread.Abort();
+            if (vpnThread != null)
+                vpnThread.Abort();
+            if (server != null)
+                server.Close();
 
         }
 
@@ -62,35 +65,45 @@ namespace lanbelio.supplicant.applicationSupplicant.core
                     }
                     catch (SocketException)
                     {
+                        server.Close();
                         Thread.Sleep(100);
                     }
                 }
                 while (connected)
                 {
-                    if (server.Poll(1000, SelectMode.SelectRead))
+                    try
                     {
-                        int bytes = server.Receive(receiveBytes);
-                        if (bytes == 0)
+                        if (server.Poll(1000, SelectMode.SelectRead))
+                        {
+                            int bytes = server.Receive(receiveBytes);
+                            if (bytes == 0)
+                            {
+                                log.Debug("Disconnected from VPN Client");
+                                Disconnect();
+                                break;
+                            }
+                            String request = Encoding.ASCII.GetString(receiveBytes, 0, bytes);
+                            string[] response;
+                            if (ParseRequest(request, out response))
+                            {
+                                log.Debug("Sending username/password to VPN Client");
+                                foreach (string s in response)
+                                    server.Send(Encoding.ASCII.GetBytes(s));
+                            }
+                        }
+                        else
+                        {
+                            Thread.Sleep(1000);
+                        }
+                        if (!server.Connected)
                         {
                             log.Debug("Disconnected from VPN Client");
                             Disconnect();
-                            break;
-                        }
-                        String request = Encoding.ASCII.GetString(receiveBytes, 0, bytes);
-                        string[] response;
-                        if (ParseRequest(request, out response))
-                        {
-                            log.Debug("Sending username/password to VPN Client");
-                            foreach (string s in response)
-                                server.Send(Encoding.ASCII.GetBytes(s));
                         }
                     }
-                    else
+                    catch (SocketException)
                     {
-                        Thread.Sleep(1000);
-                    }
-                    if (!server.Connected)
-                    {
+                        // The VPN client went away without closing, connect to it again
                         log.Debug("Disconnected from VPN Client");
                         Disconnect();
                     }

@@ -88,9 +88,9 @@ namespace lanbelio.supplicant.applicationSupplicant.userInterface
         public void Shutdown()
         {
             shutdown = true;
-            this.Close();
             this.logWatching = false;
             this.logWatcher.Join();
+            this.Close();
         }
 
         private void LogWatcher()
@@ -108,11 +108,11 @@ namespace lanbelio.supplicant.applicationSupplicant.userInterface
                      foreach (log4net.Core.LoggingEvent event_ in events)
                          newLog.Append(event_.LoggerName + ": " + event_.RenderedMessage + "\r\n");
 
-                     debugLog.Append(newLog);
+                     lock (padlock) debugLog.Append(newLog);
 
                      if (debugLog.Length > 30000)
                      {
-                         debugLog.Remove(0, debugLog.ToString().IndexOf('\r', 5000) + 2);
+                         lock (padlock) debugLog.Remove(0, debugLog.ToString().IndexOf('\r', 5000) + 2);
 
                          if (this.IsHandleCreated)
                              this.BeginInvoke(new UpdateWholeLogDelegate(UpdateWholeLog));
@@ -141,7 +141,7 @@ namespace lanbelio.supplicant.applicationSupplicant.userInterface
         private void UpdateWholeLog()
         {
             this.textBoxDebugLog.Clear();
-            this.textBoxDebugLog.AppendText(this.debugLog.ToString());
+            lock (padlock) this.textBoxDebugLog.AppendText(this.debugLog.ToString());
 
         }
 

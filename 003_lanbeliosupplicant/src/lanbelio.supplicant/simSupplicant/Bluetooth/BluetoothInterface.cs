@@ -35,6 +35,8 @@ namespace lanbelio.supplicant.simSupplicant.bluetooth
 		{
             SelectBluetoothDeviceDialog form = new SelectBluetoothDeviceDialog();
             DialogResult result = form.ShowDialog();
+            if (result != DialogResult.OK)
+                return null;
 
 			return form.SelectedDevice.DeviceAddress.ToString();
 		}
@@ -60,12 +62,14 @@ namespace lanbelio.supplicant.simSupplicant.bluetooth
             catch (Exception e)
             {
                 log.Error("Bluetooth connection timed out, check that bluetooth is turned on");
+                client.Close();
                 return false;
             }
            
             if (!this.Connect_Request())
             {
                 log.Info("Error connecting to SAP server");
+                client.Close();
                 return false;
             }
             
@@ -91,7 +95,7 @@ namespace lanbelio.supplicant.simSupplicant.bluetooth
 
             bool authenticated = false;
             if (messageResp[0] == 0x01)
-                if (messageResp[8] == 0x00)
+                if (respLength > 8 && messageResp[8] == 0x00)
                     authenticated = true;
             
             
@@ -122,8 +126,11 @@ namespace lanbelio.supplicant.simSupplicant.bluetooth
             stream.Write(sapMessage, 0, sapMessage.Length);
             
 
-            byte[] data = new byte[128];
-            int num = stream.Read(data, 0, data.Length);
+            // Room for the longest response APDU, which may come in several reads
+            byte[] data = new byte[16 + 258 + 2];
+            int num = stream.Read(data, 0, data.Length), read = num;
+            while (read > 0 && num >= 16 && data[0] == 0x06 && num < 16 + (data[14] << 8 | data[15]))
+                num += read = stream.Read(data, num, data.Length - num);
             Array.Resize<byte>(ref data, num);
 
             // Verify that TRANSFER_APDU_RESP received

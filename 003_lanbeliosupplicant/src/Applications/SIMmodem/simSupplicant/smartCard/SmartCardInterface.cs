@@ -97,7 +97,8 @@ namespace lanbelio.supplicant.simSupplicant.smartCard
         public override bool Connect()
         {
             bool success = reader.Connect(this.readerName, SCardAccessMode.Exclusive, SCardProtocolIdentifiers.T0);
-            reader.BeginTransaction();
+            if (success)
+                reader.BeginTransaction();
             return success;
         }
 
@@ -107,7 +108,7 @@ namespace lanbelio.supplicant.simSupplicant.smartCard
             if (response.error)
                 return false;
             response = TransmitAPDU(ApduCommands.GetResponse(response.SW2));
-            return true;
+            return !response.error;
         }
 
         public override bool Disconnect()
