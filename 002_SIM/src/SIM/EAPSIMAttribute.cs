@@ -653,8 +653,8 @@ namespace eap
             Array.Copy(nonce, 0, hmacinput, rand.Length, 16);
             Array.Copy(lifetime, 0, hmacinput, hmacinput.Length - 4, 4);
 
-            byte[] sha1 = hmac.ComputeHash(hmacinput);
-            Array.Copy(sha1, 0, this.data, 4, sha1.Length);
+            byte[] hash = hmac.ComputeHash(hmacinput);
+            Array.Copy(hash, 0, this.data, 4, hash.Length);
         }
 
         public new string ToString()

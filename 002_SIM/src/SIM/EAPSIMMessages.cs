@@ -114,8 +114,8 @@ namespace eap
 
         public void SetNextPseudonym(byte[] np)
         {
-            EAPSIMAttribute pres = new EAPSIMAttribute(AttributeType.AT_NEXT_PSEUDONYM, np, true);
-            AddAttribute(pres);
+            EAPSIMAttribute pseudonym = new EAPSIMAttribute(AttributeType.AT_NEXT_PSEUDONYM, np, true);
+            AddAttribute(pseudonym);
         }
         
         public byte[] GetNextPseudonym()
@@ -229,8 +229,8 @@ namespace eap
 
 		public byte[] GetMAC()
 		{
-			EAPSIMAttribute rand = GetAttribute(AttributeType.AT_MAC);
-			return rand.GetValue(false);
+			EAPSIMAttribute mac = GetAttribute(AttributeType.AT_MAC);
+			return mac.GetValue(false);
 		}
 
 		public void UpdateMAC(byte[] mac)

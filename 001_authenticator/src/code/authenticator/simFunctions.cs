@@ -55,12 +55,12 @@ namespace lanbelio.authenticator.core {
 		}
 
 		public byte[] GetMasterKey(byte[] imsi, byte[] kc, byte[] nonce, short[] verList, short selectedVersion) {
-			byte[] picture = new byte[imsi.Length + kc.Length + nonce.Length + verList.Length*2 + 2];
+			byte[] hashInput = new byte[imsi.Length + kc.Length + nonce.Length + verList.Length*2 + 2];
 
 			// Put the various inputs in a contiguous array
-			Array.Copy(imsi, 0, picture, 0, imsi.Length);
-			Array.Copy(kc, 0, picture, imsi.Length, kc.Length);
-			Array.Copy(nonce, 0, picture, imsi.Length+kc.Length, nonce.Length);
+			Array.Copy(imsi, 0, hashInput, 0, imsi.Length);
+			Array.Copy(kc, 0, hashInput, imsi.Length, kc.Length);
+			Array.Copy(nonce, 0, hashInput, imsi.Length+kc.Length, nonce.Length);
 
 			// We need to convert the short values to byte arrays
 			byte[] tempVerList = new byte[verList.Length*2];
@@ -73,12 +73,12 @@ namespace lanbelio.authenticator.core {
 			tempSelectVer[1] = (byte)(selectedVersion & 0x00FF);
 
 			// We have to manually insert them since they are short array types
-			Array.Copy(tempVerList, 0, picture, imsi.Length+kc.Length+nonce.Length, tempVerList.Length);
-			Array.Copy(tempSelectVer, 0, picture, imsi.Length+kc.Length+nonce.Length+tempVerList.Length, 2);
+			Array.Copy(tempVerList, 0, hashInput, imsi.Length+kc.Length+nonce.Length, tempVerList.Length);
+			Array.Copy(tempSelectVer, 0, hashInput, imsi.Length+kc.Length+nonce.Length+tempVerList.Length, 2);
 
 			SHA1 sha = new SHA1CryptoServiceProvider();
-			byte[] hashPicture = sha.ComputeHash(picture);
-			return hashPicture;
+			byte[] masterKey = sha.ComputeHash(hashInput);
+			return masterKey;
 		}
 
 		#endregion

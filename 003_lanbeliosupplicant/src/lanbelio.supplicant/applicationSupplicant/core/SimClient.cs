@@ -171,11 +171,11 @@ namespace lanbelio.supplicant.applicationSupplicant.core
                 byte valid = (byte)(binaryData[1] & 0x08);
                 imsi[0] = (byte)((binaryData[1] & 0xF0) >> 4);
 
-                int imsiRavel = 1;
+                int imsiIndex = 1;
                 for (int i = 2; i < length; i++)
                 { 
-                    imsi[imsiRavel++] = (byte)(binaryData[i] & 0x0F);
-                    imsi[imsiRavel++] = (byte)((binaryData[i] & 0xF0) >> 4);
+                    imsi[imsiIndex++] = (byte)(binaryData[i] & 0x0F);
+                    imsi[imsiIndex++] = (byte)((binaryData[i] & 0xF0) >> 4);
 
                 }
 
@@ -239,34 +239,34 @@ namespace lanbelio.supplicant.applicationSupplicant.core
 
         public byte[] GetMasterKey(byte[] imsi, byte[] kc, byte[] nonce, short[] verList, short selectedVersion)
         {
-            byte[] st1 = new byte[imsi.Length + kc.Length + nonce.Length + verList.Length * 2 + 2];
+            byte[] hashInput = new byte[imsi.Length + kc.Length + nonce.Length + verList.Length * 2 + 2];
 
             // Append imsi, kc, nonce2
-            Array.Copy(imsi, 0, st1, 0, imsi.Length);
-            Array.Copy(kc, 0, st1, imsi.Length, kc.Length);
-            Array.Copy(nonce, 0, st1, imsi.Length + kc.Length, nonce.Length);
+            Array.Copy(imsi, 0, hashInput, 0, imsi.Length);
+            Array.Copy(kc, 0, hashInput, imsi.Length, kc.Length);
+            Array.Copy(nonce, 0, hashInput, imsi.Length + kc.Length, nonce.Length);
 
             // Version mode
-            byte[] veration = new byte[verList.Length * 2];
+            byte[] versionBytes = new byte[verList.Length * 2];
             for (int i = 0; i < verList.Length; i++)
             {
-                veration[2 * i] = (byte)((verList[i] & 0xFF00) >> 8);
-                veration[2 * i + 1] = (byte)(verList[i] & 0xFF);
+                versionBytes[2 * i] = (byte)((verList[i] & 0xFF00) >> 8);
+                versionBytes[2 * i + 1] = (byte)(verList[i] & 0xFF);
             }
 
             // Selected version of EAPSim
-            byte[] selment = new byte[2];
-            selment[0] = (byte)((selectedVersion & 0xFF00) >> 8);
-            selment[1] = (byte)(selectedVersion & 0xFF);
-            Array.Copy(veration, 0, st1, imsi.Length + kc.Length + nonce.Length, veration.Length);
-            Array.Copy(selment, 0, st1, imsi.Length + kc.Length + nonce.Length + veration.Length, 2);
+            byte[] selectedVersionBytes = new byte[2];
+            selectedVersionBytes[0] = (byte)((selectedVersion & 0xFF00) >> 8);
+            selectedVersionBytes[1] = (byte)(selectedVersion & 0xFF);
+            Array.Copy(versionBytes, 0, hashInput, imsi.Length + kc.Length + nonce.Length, versionBytes.Length);
+            Array.Copy(selectedVersionBytes, 0, hashInput, imsi.Length + kc.Length + nonce.Length + versionBytes.Length, 2);
 
             
             
 
             // SHA1 that
             SHA1 sha = new SHA1CryptoServiceProvider();
-            byte[] masterkey = sha.ComputeHash(st1);
+            byte[] masterkey = sha.ComputeHash(hashInput);
 
             return masterkey;
         }

@@ -189,9 +189,9 @@ namespace lanbelio.supplicant.applicationSupplicant.core
     {
         public String username;
         public String key;
-        public User(String s, String key)
+        public User(String username, String key)
         {
-            this.username = s;
+            this.username = username;
             this.key = key;
         }
     }
