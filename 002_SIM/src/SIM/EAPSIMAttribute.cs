@@ -279,7 +279,6 @@ namespace eap
 			else if (message.subtype.Equals(EAPSIMMessage.Subtype.Challenge))  
 			{
                 EAPResponseChallenge m = (EAPResponseChallenge)message;
-                byte[] mac = m.GetMAC();
 
                 if (!m.VerifyMAC(nonce, masterKey))
                 {
@@ -415,7 +414,7 @@ namespace eap
 		public byte[] GetBytes()
 		{
 			byte[] data = new byte[this.Length()];
-			data[0] = (byte)(int)this.code;
+			data[0] = (byte)this.code;
 			data[1] = this.identifier;
 			//reverse them bytes yo
 			byte[] lenBytes = System.BitConverter.GetBytes((char)this.Length());
@@ -682,7 +681,7 @@ namespace eap
                     return a;
                 }
             }
-            return new EAPSIMAttribute(0, new byte[1024],false);
+            return new EAPSIMAttribute(AttributeType.AT_NOT_SET, new byte[1024],false);
         }
     }
 

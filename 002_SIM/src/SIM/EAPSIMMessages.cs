@@ -27,7 +27,6 @@ namespace eap
                 return null;
             byte[] verbytes = verlist.GetValue(true);
             short[] vers= new short[verbytes.Length/2];
-            byte[] verBytes = new byte[2];
 
             for (int i = 0; i < verbytes.Length; i += 2)
             {

@@ -67,7 +67,7 @@ namespace lanbelio.authenticator.core{
 
 					// Define the IP Address and the port logons will be coming from.  We accept from all.
 					IPEndPoint remoteIPEndPoint = new IPEndPoint(localIp, udpPort);
-					EndPoint senderRemote = (EndPoint)remoteIPEndPoint;
+					EndPoint senderRemote = remoteIPEndPoint;
 				
 					// Returned by UDP
 	                                int bytesReceived = soUDP.ReceiveFrom(eapByteMsg, ref senderRemote);

@@ -10,7 +10,7 @@ namespace lanbelio.authenticator.core {
 	internal class main {
 		
 		private static void Main() {
-			AuthenticationServer authserv = new AuthenticationServer();
+			new AuthenticationServer();
 		}
 	}
 }

@@ -50,7 +50,7 @@ namespace lanbelio.supplicant.simSupplicant {
                 pinData[i] = 255;
             }
 		
-            CardCommand cmd = new CardCommand(CLA, (byte) instruction.verifyCHV, (byte) 0x00, (byte) chvNum, pinData, (int) 0x08);
+            CardCommand cmd = new CardCommand(CLA, (byte) instruction.verifyCHV, 0x00, (byte) chvNum, pinData, 0x08);
             return cmd;
         } 
 
@@ -67,13 +67,13 @@ namespace lanbelio.supplicant.simSupplicant {
          */
         public static CardCommand Select(SIM.ElementaryFile file) {
             byte[] data = {(byte) ((ushort) file >> 8), (byte) file};
-            CardCommand cmd = new CardCommand(CLA, (byte) instruction.select, (byte) 0x00, (byte) 0x00, data, (int) 0x02);
+            CardCommand cmd = new CardCommand(CLA, (byte) instruction.select, 0x00, 0x00, data, 0x02);
             return cmd;
         }
 
         public static CardCommand Select(SIM.DedicatedFile file) {
             byte[] data = {(byte) ((ushort) file >> 8), (byte) file};
-            CardCommand cmd = new CardCommand(CLA, (byte) instruction.select, (byte) 0x00, (byte) 0x00, data, (int) 0x02);
+            CardCommand cmd = new CardCommand(CLA, (byte) instruction.select, 0x00, 0x00, data, 0x02);
             return cmd;
         }
 
@@ -83,7 +83,7 @@ namespace lanbelio.supplicant.simSupplicant {
          * for details see GSM 11.11, ch. 9.2.5
          */    
         public static CardCommand ReadBinary(byte offsetHigh, byte offsetLow, int length) {
-            CardCommand cmd = new CardCommand(CLA, (byte) instruction.readBinary, (byte) offsetHigh, (byte) offsetLow, length);
+            CardCommand cmd = new CardCommand(CLA, (byte) instruction.readBinary, offsetHigh, offsetLow, length);
             return cmd;
         }
 
@@ -91,7 +91,7 @@ namespace lanbelio.supplicant.simSupplicant {
          * RUN-GSM-ALGORITHM APDU 
          */
         public static CardCommand RunGSMAlgorithm(byte[] rand) {
-            CardCommand cmd = new CardCommand(CLA, (byte) instruction.runGSMAlgorithm, (byte) 0x00, (byte) 0x00, rand, 0x10);
+            CardCommand cmd = new CardCommand(CLA, (byte) instruction.runGSMAlgorithm, 0x00, 0x00, rand, 0x10);
             return cmd;
         }
 
@@ -99,7 +99,7 @@ namespace lanbelio.supplicant.simSupplicant {
          * GET-RESPONSE APDU - used after GSM-ALGORITHM
          */
         public static CardCommand GetResponse(byte length) {
-            CardCommand cmd = new CardCommand(CLA, (byte) instruction.getResponse, (byte) 0x00, (byte) 0x00, (int) length);
+            CardCommand cmd = new CardCommand(CLA, (byte) instruction.getResponse, 0x00, 0x00, length);
             return cmd;
         }
     }

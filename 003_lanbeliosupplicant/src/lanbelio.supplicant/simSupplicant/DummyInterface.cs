@@ -98,7 +98,7 @@ namespace lanbelio.supplicant.simSupplicant
                     break;
                 default:
 
-                    response = new ApduResponse(new byte[] { (byte)0x90, (byte)0x00 });
+                    response = new ApduResponse(new byte[] { 0x90, 0x00 });
                     break;
             }
 

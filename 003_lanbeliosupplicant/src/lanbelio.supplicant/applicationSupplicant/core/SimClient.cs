@@ -215,7 +215,7 @@ namespace lanbelio.supplicant.applicationSupplicant.core
             {
                 Array.Copy(randbytes, i * 16, rand_part, 0, 16);
 
-                bool err = selectedInterface.RunGSMAlgorithm(rand_part);
+                selectedInterface.RunGSMAlgorithm(rand_part);
                 if (selectedInterface.GetResponse().error)
                     return false;
 

@@ -26,7 +26,7 @@ namespace lanbelio.supplicant.applicationSupplicant.eapCommunicator
             UdpClient client = new UdpClient();
             client.Connect(authenticatorAddress);
             client.Client.ReceiveTimeout = 5000; // no answer is a failed login, not a wait without end
-            int result = client.Send(message.GetBytes(), message.Length());
+            client.Send(message.GetBytes(), message.Length());
             Byte[] response;
             try
             {

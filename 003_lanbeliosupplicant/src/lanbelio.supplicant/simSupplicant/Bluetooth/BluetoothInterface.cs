@@ -135,11 +135,11 @@ namespace lanbelio.supplicant.simSupplicant.bluetooth
 
             // Verify that TRANSFER_APDU_RESP received
             if (data[0] != 0x06)
-                response = new ApduResponse(new byte[] {(byte)data[0], (byte)data[1]});
+                response = new ApduResponse(new byte[] {data[0], data[1]});
            
             // Verify that RESULT OK
             else if (data[8] != 0x00)
-                response = new ApduResponse(new byte[] {(byte)data[0], (byte)data[8]});         
+                response = new ApduResponse(new byte[] {data[0], data[8]});         
             else
             {
                 // Convert length from big endian to native format
